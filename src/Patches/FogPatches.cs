@@ -1,0 +1,27 @@
+using Photon.Pun;
+using PhotonCustomPropsUtils;
+using UnityEngine;
+
+namespace PEAK_AIO.Patches
+{
+    public class FogPatches
+    {
+
+        [HarmonyLib.HarmonyPatch(typeof(OrbFogHandler), nameof(OrbFogHandler.InitNewSphere))]
+        public static class Start
+        {
+            [HarmonyLib.HarmonyPrefix]
+            public static void Prefix(OrbFogHandler __instance)
+            {
+                // Runs before the original, so gimmicks act before the new fog sphere is set up.
+                foreach (AscentGimmick ascentGimmick in AscentGimmickHandler.gimmicks)
+                {
+                    if (ascentGimmick.active)
+                    {
+                        ascentGimmick.OnFogInitNewSphere(__instance);
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using Zorro.Core.Serizalization;
+using Zorro.Settings;
+
+namespace PEAK_AIO.Patches
+{
+    public class ItemCookingPatches
+    {
+        [HarmonyLib.HarmonyPatch(typeof(ItemCooking), nameof(ItemCooking.FinishCookingImpl))]
+        public static class FinishCookingRPC
+        {
+            [HarmonyLib.HarmonyPrefix]
+            public static void Prefix(ItemCooking __instance)
+            {
+                // Gimmicks are notified before the original finishes the cooking.
+                foreach (AscentGimmick ascentGimmick in AscentGimmickHandler.gimmicks)
+                {
+                    if (ascentGimmick.active)
+                    {
+                        ascentGimmick.OnFinishCooking(__instance);
+                    }
+                }
+            }
+        }
+    }
+}
