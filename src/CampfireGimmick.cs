@@ -1,4 +1,3 @@
-using MapHandlerMod;
 using UnityEngine;
 
 namespace PEAK_AIO

@@ -1,4 +1,3 @@
-using MapHandlerMod;
 using System.Reflection;
 using System.Reflection.Emit;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using MapHandlerMod;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using MapHandlerMod;
 using System;
 using System.Reflection;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Zorro.Settings;
 
 namespace PEAK_AIO.Patches
 {

@@ -1,5 +1,4 @@
 using Photon.Pun;
-using PhotonCustomPropsUtils;
 using UnityEngine;
 
 namespace PEAK_AIO.Patches

@@ -1,4 +1,3 @@
-using PhotonCustomPropsUtils;
 using UnityEngine;
 
 namespace PEAK_AIO.Patches

@@ -1,5 +1,3 @@
-using Zorro.Core.Serizalization;
-using Zorro.Settings;
 
 namespace PEAK_AIO.Patches
 {

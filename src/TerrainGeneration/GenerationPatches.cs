@@ -1,5 +1,4 @@
 using HarmonyLib;
-using Peak;
 using Photon.Pun;
 using System;
 using System.Collections.Generic;
@@ -17,10 +16,16 @@ namespace PEAK_AIO.TerrainGeneration
         [HarmonyPatch]
         public static class RemoveDebugLogsPatch
         {
+            // Stacked HarmonyPatch attributes on one method merge into a single target, so the
+            // three methods are named here.
+            static IEnumerable<MethodBase> TargetMethods()
+            {
+                yield return AccessTools.Method(typeof(JungleVine), "Awake");
+                yield return AccessTools.Method(typeof(JungleVine), "PickTreePlatforms");
+                yield return AccessTools.Method(typeof(SpawnConnectingBridge), "CheckCondition");
+            }
+
             [HarmonyTranspiler]
-            [HarmonyPatch(typeof(JungleVine), "Awake")]
-            [HarmonyPatch(typeof(JungleVine), "PickTreePlatforms")]
-            [HarmonyPatch(typeof(SpawnConnectingBridge), "CheckCondition")]
             static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
             {
                 // Only the single-argument overloads are matched. Calls that also pass a context
@@ -40,6 +45,19 @@ namespace PEAK_AIO.TerrainGeneration
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// runningEarly is raised while RunImmediatelySimple runs, the early pass of the
+        /// InitializeMap prefix, so that spawners there take the strict path.
+        /// </summary>
+        [HarmonyPatch(typeof(PropGrouper), nameof(PropGrouper.RunImmediatelySimple))]
+        public static class PropGrouperPatches
+        {
+            public static bool runningEarly;
+
+            static void Prefix() => runningEarly = true;
+            static void Postfix() => runningEarly = false;
         }
 
         [HarmonyPatch(typeof(Looker), "ToggleLookers")]
