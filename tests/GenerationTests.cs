@@ -12,7 +12,7 @@ namespace PEAK_AIO.Tests;
 [Collection("Plugin")]
 public class GenerationTests
 {
-    private sealed class GenStep : MonoBehaviour, IGenConfigStep
+    internal sealed class GenStep : MonoBehaviour, IGenConfigStep
     {
         public int runs;
         public void RunStep() => runs++;
@@ -47,7 +47,7 @@ public class GenerationTests
     private static void RandomiserOn() => Plugin.Instance.roomMapSettings = new MapSettings { enableRandomiser = true };
 
     /// <summary>A prop spawner facing a wall 10 units ahead, with a prop to place.</summary>
-    private static PropSpawner Spawner(Transform parent, Vector3 at, int count = 5)
+    internal static PropSpawner Spawner(Transform parent, Vector3 at, int count = 5)
     {
         var spawner = World.Make<PropSpawner>("Spawner", parent);
         spawner.transform.position = at;
@@ -62,7 +62,7 @@ public class GenerationTests
     }
 
     /// <summary>An island: four sections, each with every biome the database offers, their variants and a spawner.</summary>
-    private static MapHandler Island()
+    internal static MapHandler Island()
     {
         var map = World.Make("Map", null, typeof(PropGrouper));
         var gen = World.Make("LevelGeneration", map.transform, typeof(LevelGeneration), typeof(GenStep));

@@ -177,7 +177,10 @@ namespace PEAK_AIO.TerrainGeneration
                         // An actor number of -1 means the host has no room yet, so IDs cannot be
                         // allocated. The views are queued for the join-room patch.
                         if (PhotonNetwork.MasterClient.ActorNumber == -1)
+                        {
                             Plugin.viewsRequiringIDs.Add(unassignedViews[i]);
+                            Plugin.loadingQuickSave = true;
+                        }
                         else
                         {
                             int id = PhotonNetwork.AllocateViewID(false);
