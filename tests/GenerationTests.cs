@@ -96,12 +96,16 @@ public class GenerationTests
     [Fact]
     public void HostRandomisesTheIslandWithTheChosenBiomesAndVariants()
     {
-        World.Reset();
-        Settings.enableRandomiser = true;
-        Settings.sectionSettings[0].selectedVariant = "RedBeach";
-        Settings.sectionSettings[1].selectedBiomeType = Biome.BiomeType.Roots;
-        Settings.sectionSettings[1].selectedVariant = "deep water";
-        Settings.sectionSettings[3].selectedBiomeType = Biome.BiomeType.Tsjerk;
+        void Choose()
+        {
+            World.Reset();
+            Settings.enableRandomiser = true;
+            Settings.sectionSettings[0].selectedVariant = "RedBeach";
+            Settings.sectionSettings[1].selectedBiomeType = Biome.BiomeType.Roots;
+            Settings.sectionSettings[1].selectedVariant = "deep water";
+            Settings.sectionSettings[3].selectedBiomeType = Biome.BiomeType.Tsjerk;
+        }
+        Choose();
         var map = Island();
         World.Frames(1);
 
@@ -116,12 +120,7 @@ public class GenerationTests
         Assert.Equal(4 * 5, Props(map).Length);
         var props = Props(map);
 
-        World.Reset();
-        Settings.enableRandomiser = true;
-        Settings.sectionSettings[0].selectedVariant = "RedBeach";
-        Settings.sectionSettings[1].selectedBiomeType = Biome.BiomeType.Roots;
-        Settings.sectionSettings[1].selectedVariant = "deep water";
-        Settings.sectionSettings[3].selectedBiomeType = Biome.BiomeType.Tsjerk;
+        Choose();
         var again = Island();
         World.Frames(1);
         Assert.Equal(props, Props(again));
