@@ -44,9 +44,9 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public string SourceName { get; }
-        public ManualLogSource(string sourceName) { SourceName = sourceName; }
-        private void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{SourceName}] {data}");
+        private readonly string sourceName;
+        public ManualLogSource(string sourceName) { this.sourceName = sourceName; }
+        private void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{sourceName}] {data}");
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);
@@ -88,13 +88,12 @@ namespace BepInEx.Configuration
         private readonly ConfigFile file;
         private readonly ConfigDescription description;
         private T _value;
-        public T DefaultValue { get; }
 
         internal ConfigEntry(ConfigFile file, T defaultValue, ConfigDescription description)
         {
             this.file = file;
             this.description = description;
-            DefaultValue = _value = defaultValue;
+            _value = defaultValue;
         }
 
         public T Value

@@ -100,11 +100,9 @@ public class Item : MonoBehaviour
 public class ItemCooking : MonoBehaviour
 {
     public bool wreckWhenCooked, wrecked;
-    public int timesCooked;
 
     public void FinishCookingImpl()
     {
-        timesCooked++;
         if (wreckWhenCooked) wrecked = true;
     }
 }
@@ -162,7 +160,7 @@ public class BoardingPass : MonoBehaviour
     }
 }
 
-public enum STEAMSTATTYPE { AscensionsComplete, TimesPeaked }
+public enum STEAMSTATTYPE { AscensionsComplete }
 
 public class AchievementManager : Singleton<AchievementManager>
 {
@@ -201,7 +199,6 @@ public class Lava : MonoBehaviour
 
 public class Spawner : MonoBehaviour
 {
-    public List<Transform> spawnSpots = new();
     public int itemsSpawned;
 
     public void SpawnItems(List<Transform> spawnSpots) => itemsSpawned += spawnSpots.Count;

@@ -28,7 +28,6 @@ namespace UnityEngine
         public Object() { live.Add(this); }
         public virtual string name { get => _name; set => _name = value; }
         public int GetInstanceID() => id;
-        public override string ToString() => name;
 
         private static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static bool operator ==(Object a, Object b) => IsNull(a) ? IsNull(b) : !IsNull(b) && ReferenceEquals(a, b);
@@ -185,7 +184,6 @@ namespace UnityEngine
         public Transform parent { get => _parent; set => SetParent(value); }
         public Transform root => _parent == null ? this : _parent.root;
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public int GetSiblingIndex() => _parent == null ? 0 : _parent.children.IndexOf(this);
 
         public void SetParent(Transform parent, bool worldPositionStays = true)

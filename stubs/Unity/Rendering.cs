@@ -22,9 +22,8 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public readonly int width, height;
         private Color32[] pixels;
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { }
         public void SetPixels32(Color32[] colors) => pixels = colors;
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) => isReadable = !makeNoLongerReadable;
     }
@@ -58,12 +57,10 @@ namespace UnityEngine
             keywords = new(source.keywords);
         }
         public void SetFloat(string name, float value) => properties[name] = value;
-        public float GetFloat(string name) => properties.TryGetValue(name, out var v) ? (float)v : 0f;
         public void SetColor(string name, Color value) => properties[name] = value;
         public bool HasProperty(string name) => properties.ContainsKey(name);
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public static class Shader
