@@ -127,7 +127,11 @@ public class GenerationTests
 
         World.Reset();
         var untouched = Island();
+        UnityEngine.Random.InitState(5);
+        float next = UnityEngine.Random.value;
+        UnityEngine.Random.InitState(5);
         World.Frames(1);
+        Assert.Equal(next, UnityEngine.Random.value);
         Assert.Equal(7, untouched.biomes.Count);
         Assert.Empty(Props(untouched));
         Assert.Equal(0, untouched.GetComponentInChildren<GenStep>().runs);
@@ -320,6 +324,9 @@ public class GenerationTests
         Assert.Equal(5, campfireProps.currentSpawns);
         Assert.True(woods.gameObject.activeSelf);
         Assert.False(grouped.gameObject.activeSelf || clearcut.gameObject.activeSelf);
+
+        MapHandlerPatches.ApplyBiomeToSegment(map, 1, new SectionSettings { selectedBiomeType = Biome.BiomeType.Roots, selectedVariant = "clearcut" });
+        Assert.True(clearcut.gameObject.activeSelf && !woods.gameObject.activeSelf);
         World.Reset();
     }
 }

@@ -277,6 +277,7 @@ namespace PEAK_AIO.TerrainGeneration
             // -1 and the assignment throws.
             int biomeIndex = handler.biomes.FindIndex(x => x == seg.biome);
             handler.biomes[biomeIndex] = biomeSettings.selectedBiomeType;
+            seg.biome = biomeSettings.selectedBiomeType;
 
             seg.segmentParent.transform.parent.gameObject.SetActive(true);
 

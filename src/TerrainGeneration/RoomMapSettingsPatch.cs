@@ -20,26 +20,30 @@ namespace PEAK_AIO.TerrainGeneration
                 return;
 
             MapSettings settings = JsonConvert.DeserializeObject<MapSettings>(JsonConvert.SerializeObject(Plugin.Instance.mapSettings));
-            if (settings.autoRandomSeed)
-                settings.seed = UnityEngine.Random.Range(0, 999999999);
-
-            // Drawn after seeding, so one seed names one map.
-            UnityEngine.Random.InitState(settings.seed);
-            for (int i = 0; i < settings.sectionSettings.Count; i++)
+            // With the randomiser off the game's own random draws are left as they were.
+            if (settings.enableRandomiser)
             {
-                SectionSettings section = settings.sectionSettings[i];
-                var biomes = BiomeDatabase.Sections[i].biomes;
-                if (settings.fullyRandom)
-                    section.overrideEnabled = section.randomBiome = section.randomVariant = true;
+                if (settings.autoRandomSeed)
+                    settings.seed = UnityEngine.Random.Range(0, 999999999);
 
-                if (section.randomBiome)
-                    section.selectedBiomeType = biomes.Keys.ElementAt(UnityEngine.Random.Range(0, biomes.Count));
+                // Drawn after seeding, so one seed names one map.
+                UnityEngine.Random.InitState(settings.seed);
+                for (int i = 0; i < settings.sectionSettings.Count; i++)
+                {
+                    SectionSettings section = settings.sectionSettings[i];
+                    var biomes = BiomeDatabase.Sections[i].biomes;
+                    if (settings.fullyRandom)
+                        section.overrideEnabled = section.randomBiome = section.randomVariant = true;
 
-                var variants = biomes[section.selectedBiomeType].variants;
-                if (section.randomVariant)
-                    section.selectedVariant = variants.Count > 0 ? variants[UnityEngine.Random.Range(0, variants.Count)] : "";
+                    if (section.randomBiome)
+                        section.selectedBiomeType = biomes.Keys.ElementAt(UnityEngine.Random.Range(0, biomes.Count));
 
-                section.randomBiome = section.randomVariant = false;
+                    var variants = biomes[section.selectedBiomeType].variants;
+                    if (section.randomVariant)
+                        section.selectedVariant = variants.Count > 0 ? variants[UnityEngine.Random.Range(0, variants.Count)] : "";
+
+                    section.randomBiome = section.randomVariant = false;
+                }
             }
 
             Plugin.Instance.roomMapSettings = settings;
