@@ -73,4 +73,22 @@ public class SyncTests
         Assert.Equal(2, PhotonNetwork.SentToOthers.Count);
         World.Reset();
     }
+
+    [Fact]
+    public void HostWithoutARoomSendsTheSettingsOnJoiningWhenNoViewWaits()
+    {
+        World.Reset();
+        PhotonNetwork.MasterClient.ActorNumber = -1;
+        Plugin.Instance.mapSettings.enableRandomiser = true;
+        var host = GenerationTests.Island();
+        foreach (var view in host.GetComponentsInChildren<PhotonView>(true))
+            view.ViewID = PhotonNetwork.AllocateViewID(false);
+        World.Frames(1);
+
+        PhotonNetwork.MasterClient.ActorNumber = 1;
+        World.Make<NetworkConnector>("Network").OnJoinedRoom();
+        Assert.Equal(JsonConvert.SerializeObject(Plugin.Instance.roomMapSettings), Sent("RPC_ReceiveMapSettings").parameters[0]);
+        Assert.Empty((int[])Sent("RPC_ReceiveViewIDs").parameters[0]);
+        World.Reset();
+    }
 }

@@ -177,10 +177,7 @@ namespace PEAK_AIO.TerrainGeneration
                         // An actor number of -1 means the host has no room yet, so IDs cannot be
                         // allocated. The views are queued for the join-room patch.
                         if (PhotonNetwork.MasterClient.ActorNumber == -1)
-                        {
                             Plugin.viewsRequiringIDs.Add(unassignedViews[i]);
-                            Plugin.loadingQuickSave = true;
-                        }
                         else
                         {
                             int id = PhotonNetwork.AllocateViewID(false);
@@ -196,7 +193,13 @@ namespace PEAK_AIO.TerrainGeneration
             }
 
             if (PhotonNetwork.IsMasterClient)
+            {
+                // Without a room the settings and IDs go nowhere; the join-room patch sends them,
+                // also when no view was queued.
+                if (PhotonNetwork.MasterClient.ActorNumber == -1)
+                    Plugin.loadingQuickSave = true;
                 Plugin.Instance.SendViewIDsToClients(Plugin.viewIDsToSend);
+            }
             else
             {
                 // Marks that IDs are still expected. If they arrived before the map finished, they
