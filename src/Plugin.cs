@@ -62,7 +62,10 @@ public class Plugin : BaseUnityPlugin
 
         var panel = new GameObject("TerrainRandomiser");
         DontDestroyOnLoad(panel);
-        panel.AddComponent<UIDocument>().visualTreeAsset =
+        var document = panel.AddComponent<UIDocument>();
+        // The engine draws a document, and its fields send change events, only through its panel settings.
+        document.panelSettings = ScriptableObject.CreateInstance<PanelSettings>();
+        document.visualTreeAsset =
             AssetBundle.LoadFromMemory(Resource1.terrainrandomiser).LoadAsset<VisualTreeAsset>("TerrainRandomiser");
         panel.AddComponent<RandomiserUIManager>();
 

@@ -1,6 +1,7 @@
 // Stand-in for Unity's UI Toolkit (UnityEngine.UIElements): a UIDocument shows the tree that its
 // VisualTreeAsset builds from UXML (element type, name, label, text). Nothing is drawn; fields keep
-// their values and notify their callbacks when a value changes.
+// their values and, as in Unity, notify their callbacks of a change only while their document has
+// PanelSettings (is on a panel).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,6 +15,8 @@ namespace UnityEngine.UIElements
         public bool visible = true;
         public bool enabledSelf { get; private set; } = true;
         public VisualElement parent { get; private set; }
+        internal UIDocument document;
+        internal bool onPanel => parent?.onPanel ?? document?.panelSettings != null;
         private readonly List<VisualElement> children = new();
 
         public void Add(VisualElement child)
@@ -56,7 +59,8 @@ namespace UnityEngine.UIElements
                 if (EqualityComparer<T>.Default.Equals(_value, value)) return;
                 var evt = new ChangeEvent<T> { previousValue = _value, newValue = value };
                 _value = value;
-                foreach (var c in callbacks.ToArray()) c(evt);
+                if (onPanel)
+                    foreach (var c in callbacks.ToArray()) c(evt);
             }
         }
         public void SetValueWithoutNotify(T newValue) => _value = newValue;
@@ -112,12 +116,26 @@ namespace UnityEngine.UIElements
         }
     }
 
+    public class PanelSettings : ScriptableObject { }
+
     public class UIDocument : MonoBehaviour
     {
         public VisualTreeAsset visualTreeAsset;
+        public PanelSettings panelSettings;
         private VisualElement root;
         /// <summary>As in Unity, enabling the document builds its tree anew.</summary>
         private void OnEnable() => root = null;
-        public VisualElement rootVisualElement => root ??= visualTreeAsset?.Instantiate() ?? new VisualElement();
+        public VisualElement rootVisualElement
+        {
+            get
+            {
+                if (root == null)
+                {
+                    root = visualTreeAsset?.Instantiate() ?? new VisualElement();
+                    root.document = this;
+                }
+                return root;
+            }
+        }
     }
 }
