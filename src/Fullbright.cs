@@ -101,6 +101,7 @@ internal sealed class Fullbright : MonoBehaviour
         _capAmbStrength = Shader.GetGlobalFloat("_AmbienceStrength");
         _capAmbMin = Shader.GetGlobalFloat("_AmbienceMin");
         foreach (var f in FogFloats) _capFog[f] = Shader.GetGlobalFloat(f);
+        foreach (var f in new[] { "FogEnabled", "_FogSphereSize", "FogHeight" }) _capFog[f] = Shader.GetGlobalFloat(f);
         _capAmbient = RenderSettings.ambientLight;
         _capAmbientMode = RenderSettings.ambientMode;
         _capRenderFog = RenderSettings.fog;

@@ -108,15 +108,16 @@ namespace PEAK_AIO
 
                 SectionData section = BiomeDatabase.Sections[i];
 
-                // When this condition holds, a fresh default SectionSettings is used. It is named
-                // Biome_{i+1} and starts on the section's first biome key, or the enum default
-                // when the dictionary is empty.
-                SectionSettings biomeSettings = i > mapSettings.sectionSettings.Count ? new SectionSettings
+                // A section with no stored entry gets a fresh default SectionSettings, stored at
+                // its index. It is named Biome_{i+1} and starts on the section's first biome key,
+                // or the enum default when the dictionary is empty.
+                SectionSettings biomeSettings = i >= mapSettings.sectionSettings.Count ? new SectionSettings
                 {
                     sectionName = $"Biome_{i + 1}",
                     selectedBiomeType = section.biomes.FirstOrDefault().Key,
 
                 } : mapSettings.sectionSettings[i];
+                if (i == mapSettings.sectionSettings.Count) mapSettings.sectionSettings.Add(biomeSettings);
 
                 //Biome Override
                 biomeOverrideToggles[i].value = biomeSettings.overrideEnabled;

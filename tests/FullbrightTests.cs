@@ -37,6 +37,7 @@ public class FullbrightTests
         s.post = World.Make<PostHandler>("Post");
         GraphicsSettings.currentRenderPipeline = s.urp;
         Shader.SetGlobalFloat("HeightFogAmount", 0.4f);
+        Shader.SetGlobalFloat("FogHeight", 250f);
         World.Frames(1);
         return s;
     }
@@ -77,6 +78,7 @@ public class FullbrightTests
         Assert.Equal(s.day.currentProfile.ambient.g, RenderSettings.ambientLight.g);
         Assert.True(RenderSettings.fog);
         Assert.Equal(0.4f, Shader.GetGlobalFloat("HeightFogAmount"));
+        Assert.Equal(250f, Shader.GetGlobalFloat("FogHeight"));
         Assert.Equal(LightShadows.Soft, s.day.sun.shadows);
         Assert.Equal(50f, s.urp.shadowDistance);
         Assert.True(s.Hbao);
@@ -112,6 +114,7 @@ public class FullbrightTests
         Fullbright.NoFog.Value = false;
         World.Frames(1);
         Assert.Equal(0.4f, Shader.GetGlobalFloat("HeightFogAmount"));
+        Assert.Equal(250f, Shader.GetGlobalFloat("FogHeight"));
         Assert.True(RenderSettings.fog);
         Assert.Equal(0f, s.urp.shadowDistance);
 

@@ -251,6 +251,12 @@ public class GenerationTests
         Assert.All(post.spawned, p => Assert.Equal(9.5f, p.transform.position.z, 3));
         Assert.Contains(recorder.seen, d => d.placement.x > 0f);
 
+        // The near cutoff moves where the rays start: from 4 to 16 they reach the wall at 9.5.
+        spawner.rayNearCutoff = 4f;
+        spawner.rayLength = 12f;
+        spawner.ExecuteImmediately();
+        Assert.Equal(5, spawner.currentSpawns);
+
         recorder.seen.Clear();
         GenerationPatches.PropGrouperPatches.runningEarly = true;
         spawner.ExecuteImmediately();

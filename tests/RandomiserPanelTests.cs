@@ -39,6 +39,18 @@ public class RandomiserPanelTests
     }
 
     [Fact]
+    public void ASectionWithNoStoredSettingsGetsADefaultEntry()
+    {
+        Settings.sectionSettings.RemoveAt(3);
+        var root = Panel();
+        Assert.Equal(4, Settings.sectionSettings.Count);
+        Assert.Equal("VOLCANO", root.Query<Tab>().ToList()[3].label);
+        InTab<Toggle>(root, 3, "overrideBiomeToggle").value = true;
+        Assert.True(Settings.sectionSettings[3].overrideEnabled);
+        Assert.True(InTab<DropdownField>(root, 3, "biomeDropdown").enabledSelf);
+    }
+
+    [Fact]
     public void EnableToggleAndSeedControlsStoreTheirValues()
     {
         var root = Panel();

@@ -291,8 +291,8 @@ namespace PEAK_AIO.TerrainGeneration
             }
             public static void BuildRaycastCommands(PropSpawner spawner, NativeArray<RaycastCommand> commands, QueryParameters queryParams, Vector2[] placements)
             {
-                // Adding forward * rayNearCutoff to forward before normalising only weights the
-                // direction further toward forward.
+                // Each ray starts rayNearCutoff ahead of its spot on the area, so nothing nearer
+                // is hit.
                 Vector3 vector3 = spawner.transform.forward * spawner.rayNearCutoff;
                 for (int i = 0; i < commands.Length; i++)
                 {
@@ -319,8 +319,8 @@ namespace PEAK_AIO.TerrainGeneration
                     
 
                     commands[i] = new RaycastCommand(
-                        vector4,
-                        (spawner.transform.forward + vector3 + spawner.rayDirectionOffset).normalized,
+                        vector4 + vector3,
+                        (spawner.transform.forward + spawner.rayDirectionOffset).normalized,
                         queryParams,
                         spawner.rayLength - spawner.rayNearCutoff  // max distance to keep it fast
                     );
@@ -357,7 +357,7 @@ namespace PEAK_AIO.TerrainGeneration
             while (spawnedCount + failedSpawns < targetSpawnCount && attempts < maxAttempts)
             {
                 int failedInRow = 0;
-                while (failedInRow < 1500)
+                while (failedInRow < 1500 && attempts < maxAttempts)
                 {
                     attempts++;
                     failedInRow++;
