@@ -66,12 +66,12 @@ namespace PEAK_AIO.TerrainGeneration
             public static bool Prefix(Looker __instance)
             {
                 Looker[] lookers = __instance.transform.parent.GetComponentsInChildren<Looker>();
-                int num = UnityEngine.Random.Range(0, lookers.Length);
+                int keptIndex = UnityEngine.Random.Range(0, lookers.Length);
                 // In 95% of cases the index is -1, so every looker is disabled. Otherwise the one
                 // looker whose sibling index matches the random index is kept.
                 if (UnityEngine.Random.value < 0.95f)
                 {
-                    num = -1;
+                    keptIndex = -1;
                 }
                 foreach (Looker looker in lookers)
                 {
@@ -79,7 +79,7 @@ namespace PEAK_AIO.TerrainGeneration
                     // The private view field is filled so the RPC handler has a PhotonView to work
                     // with.
                     AccessTools.Field(typeof(Looker), "view")?.SetValue(looker, photonView);
-                    if (looker.transform.GetSiblingIndex() != num && photonView != null)
+                    if (looker.transform.GetSiblingIndex() != keptIndex && photonView != null)
                     {
                         // A buffered RPC also reaches players who join later. Lookers without a
                         // PhotonView are left as they are.
@@ -205,16 +205,16 @@ namespace PEAK_AIO.TerrainGeneration
                     Vector3 pos = __instance.transform.position + __instance.direction * __instance.offset * height;
                     // Parts repeat once the stack is taller than the list: 5 parts at height 7 use
                     // indices 0–4, then 0 and 1. An empty list throws on the modulo.
-                    GameObject gameObject = Object.Instantiate(parts[height % parts.Count], __instance.transform);
-                    gameObject.transform.position = pos;
-                    gameObject.transform.Rotate(Vector3.up, UnityEngine.Random.value * 360f);
-                    foreach (LevelGenStep item2 in gameObject.GetComponentsInChildren<LevelGenStep>())
+                    GameObject part = Object.Instantiate(parts[height % parts.Count], __instance.transform);
+                    part.transform.position = pos;
+                    part.transform.Rotate(Vector3.up, UnityEngine.Random.value * 360f);
+                    foreach (LevelGenStep step in part.GetComponentsInChildren<LevelGenStep>())
                     {
                         // Generation steps inside each piece run at once, so the stack is complete
                         // when this returns.
-                        item2.ExecuteImmediately();
+                        step.ExecuteImmediately();
                     }
-                    __instance.stack.Add(gameObject);
+                    __instance.stack.Add(part);
                 }
                 return false;
             }

@@ -46,10 +46,10 @@ namespace PEAK_AIO.TerrainGeneration
             /// return means the chance roll skipped this spawner, so no decor and no post-spawn
             /// behaviours run.
             /// </summary>
-            static bool SpawnNewBatched(PropSpawner __instance)
+            static bool SpawnNewBatched(PropSpawner spawner)
             {
                 // A chance of 0.999 or more counts as certain and skips the roll.
-                if (__instance.chanceToUseSpawner < 0.999f && UnityEngine.Random.value > __instance.chanceToUseSpawner)
+                if (spawner.chanceToUseSpawner < 0.999f && UnityEngine.Random.value > spawner.chanceToUseSpawner)
                     return false;
 
                 // Colliders moved earlier are pushed to physics so the first batch of raycasts
@@ -57,13 +57,13 @@ namespace PEAK_AIO.TerrainGeneration
                 Physics.SyncTransforms();
 
                 // Decide how many props to spawn.
-                int targetSpawnCount = __instance.nrOfSpawns;
-                if (__instance.randomSpawns)
+                int targetSpawnCount = spawner.nrOfSpawns;
+                if (spawner.randomSpawns)
                 {
                     // Random.Range with ints excludes the upper bound, so the count lies in
                     // minSpawnCount to nrOfSpawns - 1. It returns minSpawnCount when the two are
                     // equal.
-                    targetSpawnCount = UnityEngine.Random.Range(__instance.minSpawnCount, __instance.nrOfSpawns);
+                    targetSpawnCount = UnityEngine.Random.Range(spawner.minSpawnCount, spawner.nrOfSpawns);
                 }
 
                 // Centralized over-attempt calculation
@@ -76,12 +76,10 @@ namespace PEAK_AIO.TerrainGeneration
                 int attempts = 0;
                 // Counts whole batches that placed nothing. Each one lowers the effective target
                 // by one in the loop condition.
-                int maxConsecutiveFails = 0;
-                // This is incremented once per batch.
-                int totalConsecutiveFails = 0;
+                int failedBatches = 0;
 
                 int batchSize = 256;
-                LayerMask layerMask = HelperFunctions.GetMask(__instance.layerType);
+                LayerMask layerMask = HelperFunctions.GetMask(spawner.layerType);
 
                 var queryParams = QueryParameters.Default;
                 queryParams.layerMask = layerMask.value;
@@ -102,11 +100,11 @@ namespace PEAK_AIO.TerrainGeneration
                 var allSpawnDataField = AccessTools.Field(typeof(PropSpawner), "AllSpawnData");
                 // AllSpawnData is looked up as a field first and then as a property. If neither
                 // yields an IDictionary, spawned props are not recorded in it.
-                allSpawnDataObj = allSpawnDataField?.GetValue(__instance);
+                allSpawnDataObj = allSpawnDataField?.GetValue(spawner);
                 if (allSpawnDataObj == null)
                 {
                     var allSpawnDataProp = AccessTools.Property(typeof(PropSpawner), "AllSpawnData");
-                    allSpawnDataObj = allSpawnDataProp?.GetValue(__instance);
+                    allSpawnDataObj = allSpawnDataProp?.GetValue(spawner);
                 }
                 IDictionary allSpawnDataDict = allSpawnDataObj as IDictionary;
 
@@ -115,16 +113,15 @@ namespace PEAK_AIO.TerrainGeneration
 
                 // Attempts grow by 256 per batch. With the 5000 limit that allows at most 20
                 // batches.
-                while (spawnedCount + maxConsecutiveFails < targetSpawnCount && attempts < maxAttempts)
+                while (spawnedCount + failedBatches < targetSpawnCount && attempts < maxAttempts)
                 {
-                    PrepareRaycastCommands(__instance, commands, queryParams, placements);
+                    PrepareRaycastCommands(spawner, commands, queryParams, placements);
                     // Complete blocks until every ray has been cast. Each command yields at most
                     // one hit.
                     RaycastCommand.ScheduleBatch(commands, results, 4).Complete();
        
 
                     attempts += batchSize;
-                    totalConsecutiveFails++;
                     int spawnedInBatch = 0;
                     for (int i = 0; i < batchSize; i++)
                     {
@@ -142,7 +139,7 @@ namespace PEAK_AIO.TerrainGeneration
                             normal = hit.normal,
                             rayDir = commands[i].direction,
                             hit = hit,
-                            spawnerTransform = __instance.transform,
+                            spawnerTransform = spawner.transform,
                             placement = placements[i]
                         };
 
@@ -152,14 +149,14 @@ namespace PEAK_AIO.TerrainGeneration
                         if (allConstraintsPassMethod != null)
                         {
                             // Null target, because the method is called as a static.
-                            constraintsPass = (bool)allConstraintsPassMethod.Invoke(null, new object[] { __instance.constraints, spawnData });
+                            constraintsPass = (bool)allConstraintsPassMethod.Invoke(null, new object[] { spawner.constraints, spawnData });
                         }
 
                         if (constraintsPass)
                         {
                             // The prop's index is set before Spawn reads the spawn data.
                             spawnData.spawnCount = spawnedCount;
-                            GameObject spawnedProp = (GameObject)spawnMethod?.Invoke(__instance, new object[] { spawnData });
+                            GameObject spawnedProp = (GameObject)spawnMethod?.Invoke(spawner, new object[] { spawnData });
                             if (spawnedProp != null)
                             {
                                 if (allSpawnDataDict != null)
@@ -168,7 +165,7 @@ namespace PEAK_AIO.TerrainGeneration
                                 }
                                 spawnedCount++;
                                 spawnedInBatch++;
-                                if (__instance.syncTransforms)
+                                if (spawner.syncTransforms)
                                 {
                                     // Rays for this batch were already cast, so this sync only
                                     // affects later batches.
@@ -180,7 +177,7 @@ namespace PEAK_AIO.TerrainGeneration
 
                     if (spawnedInBatch == 0)
                     {
-                        maxConsecutiveFails++;
+                        failedBatches++;
                     }
                 }
 
@@ -189,12 +186,12 @@ namespace PEAK_AIO.TerrainGeneration
                 results.Dispose();
 
                 // This counts every child of the spawner, not just props placed in this run.
-                __instance.currentSpawns = __instance.transform.childCount;
+                spawner.currentSpawns = spawner.transform.childCount;
 
                 // Run SpawnDecor to completion
                 if (spawnDecorMethod != null)
                 {
-                    var result = spawnDecorMethod.Invoke(__instance, null);
+                    var result = spawnDecorMethod.Invoke(spawner, null);
                     if (result is IEnumerable decorSpawns)
                     {
                         // Enumerating to the end runs every step of the SpawnDecor enumerator
@@ -205,12 +202,12 @@ namespace PEAK_AIO.TerrainGeneration
 
                 // Safe add to _deferredSteps
                 var deferredField = AccessTools.Field(typeof(PropSpawner), "_deferredSteps");
-                object deferredSteps = deferredField?.GetValue(__instance);
+                object deferredSteps = deferredField?.GetValue(spawner);
                 // If _deferredSteps or its Add method is missing, deferred behaviours are dropped
                 // silently.
                 var addMethod = deferredSteps?.GetType().GetMethod("Add");
 
-                foreach (var behavior in __instance.postSpawnBehaviors)
+                foreach (var behavior in spawner.postSpawnBehaviors)
                 {
                     if (!behavior.mute)
                     {
@@ -218,11 +215,11 @@ namespace PEAK_AIO.TerrainGeneration
                         // run now.
                         if (behavior.DeferredTiming != DeferredStepTiming.BeforeAutoNavMeshBake)
                         {
-                            behavior.RunBehavior(__instance.SpawnedProps);
+                            behavior.RunBehavior(spawner.SpawnedProps);
                         }
                         else
                         {
-                            IDeferredStep step = behavior.ConstructDeferred(__instance);
+                            IDeferredStep step = behavior.ConstructDeferred(spawner);
                             addMethod?.Invoke(deferredSteps, new object[] { step });
                         }
                     }
@@ -231,9 +228,9 @@ namespace PEAK_AIO.TerrainGeneration
                 return true;
             }
 
-            static bool CanBatch(PropSpawner __instance)
+            static bool CanBatch(PropSpawner spawner)
             {
-                return __instance.raycastPosition && !PropGrouperPatches.runningEarly;
+                return spawner.raycastPosition && !PropGrouperPatches.runningEarly;
             }
             public static void PrepareRaycastCommands(PropSpawner spawner, NativeArray<RaycastCommand> commands, QueryParameters queryParams, Vector2[] placements)
             {
@@ -267,23 +264,22 @@ namespace PEAK_AIO.TerrainGeneration
                 {
                     // The origin is placed at a random spot along the spawner's up axis, within
                     // ±height/2.
-                    Vector3 p = spawner.transform.position + spawner.transform.up * Mathf.Lerp(-0.5f, 0.5f, UnityEngine.Random.value) * spawner.height;
-                    Vector3 normalized = Vector3.ProjectOnPlane(
+                    Vector3 center = spawner.transform.position + spawner.transform.up * Mathf.Lerp(-0.5f, 0.5f, UnityEngine.Random.value) * spawner.height;
+                    Vector3 direction = Vector3.ProjectOnPlane(
                         UnityEngine.Random.onUnitSphere, spawner.transform.up
                     ).normalized + new Vector3(UnityEngine.Random.Range(-spawner.RayWiggle, spawner.RayWiggle), UnityEngine.Random.Range(-spawner.RayWiggle, spawner.RayWiggle), UnityEngine.Random.Range(-spawner.RayWiggle, spawner.RayWiggle));
                     // castDirectionBias is the probability of casting outward (1) rather than back
                     // through the core (-1).
-                    float num = (UnityEngine.Random.Range(0.0f, 1f) <= spawner.castDirectionBias ? 1 : -1);
-                    Vector3 from = p + normalized * spawner.coreWidth;
-                    Vector3 to = p + normalized * spawner.rayLength * num;
-                    Vector3 vector2 = to - from;
+                    float castSign = UnityEngine.Random.Range(0.0f, 1f) <= spawner.castDirectionBias ? 1 : -1;
+                    Vector3 from = center + direction * spawner.coreWidth;
+                    Vector3 to = center + direction * spawner.rayLength * castSign;
                     // With coreWidth 1 and rayLength 5, an outward ray covers 1 to 5 (distance 4).
                     // A backward ray covers 1 to -5 (distance 6).
                     float maxDistance = Vector3.Distance(from, to);
 
                     commands[i] = new RaycastCommand(
                         from,
-                        vector2,     // direction
+                        to - from,
                         queryParams,
                         maxDistance  // max distance to keep it fast
                     );
@@ -293,7 +289,7 @@ namespace PEAK_AIO.TerrainGeneration
             {
                 // Each ray starts rayNearCutoff ahead of its spot on the area, so nothing nearer
                 // is hit.
-                Vector3 vector3 = spawner.transform.forward * spawner.rayNearCutoff;
+                Vector3 nearCutoff = spawner.transform.forward * spawner.rayNearCutoff;
                 for (int i = 0; i < commands.Length; i++)
                 {
                     Vector3 position = spawner.transform.position;
@@ -303,7 +299,7 @@ namespace PEAK_AIO.TerrainGeneration
                     // The placement in [0,1]² maps onto an area.x × area.y rectangle centred on
                     // the spawner. For example, (0.25, 0.5) on an 8 × 4 area gives right -2 and up
                     // 0.
-                    Vector3 vector4 = position
+                    Vector3 spot = position
                                 + spawner.transform.right
                                   * Mathf.Lerp(
                                         -spawner.area.x * 0.5f,
@@ -319,7 +315,7 @@ namespace PEAK_AIO.TerrainGeneration
                     
 
                     commands[i] = new RaycastCommand(
-                        vector4 + vector3,
+                        spot + nearCutoff,
                         (spawner.transform.forward + spawner.rayDirectionOffset).normalized,
                         queryParams,
                         spawner.rayLength - spawner.rayNearCutoff  // max distance to keep it fast
@@ -329,17 +325,17 @@ namespace PEAK_AIO.TerrainGeneration
         }
 
         // One-at-a-time spawning for spawners that cannot be batched
-        static bool SpawnNewStrict(PropSpawner __instance)
+        static bool SpawnNewStrict(PropSpawner spawner)
         {
-            if (__instance.chanceToUseSpawner < 0.999f && UnityEngine.Random.value > __instance.chanceToUseSpawner)
+            if (spawner.chanceToUseSpawner < 0.999f && UnityEngine.Random.value > spawner.chanceToUseSpawner)
                 return false;
 
             Physics.SyncTransforms();
 
-            int targetSpawnCount = __instance.nrOfSpawns;
-            if (__instance.randomSpawns)
+            int targetSpawnCount = spawner.nrOfSpawns;
+            if (spawner.randomSpawns)
             {
-                targetSpawnCount = UnityEngine.Random.Range(__instance.minSpawnCount, __instance.nrOfSpawns);
+                targetSpawnCount = UnityEngine.Random.Range(spawner.minSpawnCount, spawner.nrOfSpawns);
             }
 
             int maxAttemptsBase = 5000;
@@ -365,7 +361,7 @@ namespace PEAK_AIO.TerrainGeneration
                     bool spawned = false;
                     if (tryToSpawnMethod != null)
                     {
-                        spawned = (bool)tryToSpawnMethod.Invoke(__instance, new object[] { spawnedCount });
+                        spawned = (bool)tryToSpawnMethod.Invoke(spawner, new object[] { spawnedCount });
                     }
 
                     if (spawned)
@@ -373,7 +369,7 @@ namespace PEAK_AIO.TerrainGeneration
                         spawnedCount++;
                         // Only syncs physics when the spawner asks for it, so the next try can
                         // collide with the new prop.
-                        if (!__instance.syncTransforms)
+                        if (!spawner.syncTransforms)
                             break;
 
                         Physics.SyncTransforms();
@@ -389,18 +385,18 @@ namespace PEAK_AIO.TerrainGeneration
 
             if (attempts == maxAttempts)
             {
-                Debug.LogWarning($"{__instance.gameObject.name} failed to spawn all {targetSpawnCount} props after {maxAttempts} tries!!", __instance.gameObject);
+                Debug.LogWarning($"{spawner.gameObject.name} failed to spawn all {targetSpawnCount} props after {maxAttempts} tries!!", spawner.gameObject);
             }
             else if (failedSpawns > 0)
             {
-                Debug.LogWarning($"{__instance.gameObject.name} failed to spawn {failedSpawns} props due to failing too many times in a row.", __instance.gameObject);
+                Debug.LogWarning($"{spawner.gameObject.name} failed to spawn {failedSpawns} props due to failing too many times in a row.", spawner.gameObject);
             }
 
-            __instance.currentSpawns = __instance.transform.childCount;
+            spawner.currentSpawns = spawner.transform.childCount;
 
             if (spawnDecorMethod != null)
             {
-                var result = spawnDecorMethod.Invoke(__instance, null);
+                var result = spawnDecorMethod.Invoke(spawner, null);
                 if (result is IEnumerable decorSpawns)
                 {
                     foreach (object decor in decorSpawns) { }
@@ -408,20 +404,20 @@ namespace PEAK_AIO.TerrainGeneration
             }
 
             var deferredField = AccessTools.Field(typeof(PropSpawner), "_deferredSteps");
-            object deferredSteps = deferredField?.GetValue(__instance);
+            object deferredSteps = deferredField?.GetValue(spawner);
             var addMethod = deferredSteps?.GetType().GetMethod("Add");
 
-            foreach (var behavior in __instance.postSpawnBehaviors)
+            foreach (var behavior in spawner.postSpawnBehaviors)
             {
                 if (!behavior.mute)
                 {
                     if (behavior.DeferredTiming != DeferredStepTiming.BeforeAutoNavMeshBake)
                     {
-                        behavior.RunBehavior(__instance.SpawnedProps);
+                        behavior.RunBehavior(spawner.SpawnedProps);
                     }
                     else
                     {
-                        IDeferredStep step = behavior.ConstructDeferred(__instance);
+                        IDeferredStep step = behavior.ConstructDeferred(spawner);
                         addMethod?.Invoke(deferredSteps, new object[] { step });
                     }
                 }
