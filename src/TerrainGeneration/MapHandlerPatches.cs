@@ -4,7 +4,6 @@ using Photon.Pun;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Types = HarmonyLib.AccessTools;
 using UnityEngine;
 using Zorro.Core;
 
@@ -91,10 +90,10 @@ namespace PEAK_AIO.TerrainGeneration
                 foreach (var step in levelGen.GetComponentsInChildren<IGenConfigStep>())
                     step.RunStep();
 
-                var propgrouper = Singleton<MapHandler>.Instance.GetComponent<PropGrouper>();
-                propgrouper.ClearAll();
+                var propGrouper = Singleton<MapHandler>.Instance.GetComponent<PropGrouper>();
+                propGrouper.ClearAll();
 
-                Type lightVolumeType = HarmonyLib.AccessTools.TypeByName("LightVolume");
+                Type lightVolumeType = AccessTools.TypeByName("LightVolume");
 
                 if (lightVolumeType != null)
                 {
@@ -107,23 +106,21 @@ namespace PEAK_AIO.TerrainGeneration
                 // Applies the transform and activation changes to the physics scene, so physics
                 // queries made while props are placed see the new layout.
                 Physics.SyncTransforms();
-                propgrouper.RunImmediatelySimple();
+                propGrouper.RunImmediatelySimple();
 
                 // Instance is tried as a field, then as a property. The refresh is skipped if
                 // neither gives an object.
-                var fakeItemField = Types.Field(typeof(FakeItemManager), "Instance")?.GetValue(null);
+                var fakeItemManager = AccessTools.Field(typeof(FakeItemManager), "Instance")?.GetValue(null);
 
-                if (fakeItemField == null)
-                    fakeItemField = Types.Property(typeof(FakeItemManager), "Instance")?.GetValue(null);
-
-                var fakeItemManager = fakeItemField;
+                if (fakeItemManager == null)
+                    fakeItemManager = AccessTools.Property(typeof(FakeItemManager), "Instance")?.GetValue(null);
 
                 if (fakeItemManager != null)
-                    Types.Method(typeof(FakeItemManager), "RefreshList")?.Invoke(fakeItemManager, null);
+                    AccessTools.Method(typeof(FakeItemManager), "RefreshList")?.Invoke(fakeItemManager, null);
 
                 // Runs while the unused biome parents still exist, only deactivated. They are
                 // destroyed right after.
-                Types.Method(typeof(MapHandler), "DetectBiomes")?.Invoke(Singleton<MapHandler>.Instance, null);
+                AccessTools.Method(typeof(MapHandler), "DetectBiomes")?.Invoke(Singleton<MapHandler>.Instance, null);
 
                 for (int i = 0; i < biomeSelectors.Length; i++)
                 {
