@@ -51,12 +51,8 @@ namespace PEAK_AIO.Patches
         [HarmonyLib.HarmonyPatch(typeof(Character), nameof(Character.RPCA_PassOut))]
         public static class RPCA_PassOut
         {
-            /// <summary>
-            /// The HarmonyPostfix attribute decides the timing, so this runs after pass-out despite
-            /// its name.
-            /// </summary>
             [HarmonyLib.HarmonyPostfix]
-            public static void Prefix(Character __instance)
+            public static void Postfix(Character __instance)
             {
                 foreach (AscentGimmick ascentGimmick in AscentGimmickHandler.gimmicks)
                 {

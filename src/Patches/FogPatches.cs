@@ -7,7 +7,7 @@ namespace PEAK_AIO.Patches
     {
 
         [HarmonyLib.HarmonyPatch(typeof(OrbFogHandler), nameof(OrbFogHandler.InitNewSphere))]
-        public static class Start
+        public static class InitNewSphere
         {
             [HarmonyLib.HarmonyPrefix]
             public static void Prefix(OrbFogHandler __instance)

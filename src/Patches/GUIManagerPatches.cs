@@ -16,7 +16,7 @@ namespace PEAK_AIO.Patches
                 // Only fire for the local grabbing character
                 if (!CharacterPatches.Reach.character.IsLocal)
                 {
-                    Plugin.Logger.LogWarning($"not local, not firing OnGrabbedCharacter to gimmicks.");
+                    Plugin.Logger.LogWarning("not local, not firing OnGrabbedCharacter to gimmicks.");
                     return;
                 }
                 
@@ -26,7 +26,7 @@ namespace PEAK_AIO.Patches
                     return;
 
                 SinceLastGrab = 0f;
-                Plugin.Logger.LogInfo($"success");
+                Plugin.Logger.LogInfo("success");
                 foreach (AscentGimmick ascentGimmick in AscentGimmickHandler.gimmicks)
                 {
                     if (ascentGimmick.active)

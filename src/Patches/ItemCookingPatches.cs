@@ -4,7 +4,7 @@ namespace PEAK_AIO.Patches
     public class ItemCookingPatches
     {
         [HarmonyLib.HarmonyPatch(typeof(ItemCooking), nameof(ItemCooking.FinishCookingImpl))]
-        public static class FinishCookingRPC
+        public static class FinishCookingImpl
         {
             [HarmonyLib.HarmonyPrefix]
             public static void Prefix(ItemCooking __instance)

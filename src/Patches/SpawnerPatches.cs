@@ -6,7 +6,7 @@ namespace PEAK_AIO.Patches
     public class SpawnerPatches
     {
         [HarmonyLib.HarmonyPatch(typeof(Spawner), "SpawnItems")]
-        public static class GetSpawnSpots
+        public static class SpawnItems
         {
             [HarmonyLib.HarmonyPrefix]
             public static void Prefix(Spawner __instance, ref List<Transform> spawnSpots)
