@@ -36,7 +36,7 @@ public class OccultStatueGimmick : AscentGimmick
                 despawnQueue = new List<Spawner>();
                 // Only a batch's first chest starts the timer; a null queue means no batch is
                 // pending.
-                Plugin.Instance.StartCoroutine(DespawnStatusDelayed());
+                Plugin.Instance.StartCoroutine(DespawnStatuesDelayed());
             }
 
             despawnQueue.Add(chest);
@@ -44,7 +44,7 @@ public class OccultStatueGimmick : AscentGimmick
     }
 
     // Despawn after 45 seconds.
-    private IEnumerator DespawnStatusDelayed()
+    private IEnumerator DespawnStatuesDelayed()
     {
         // Scaled game time from the batch's first chest, so later chests vanish sooner.
         yield return new WaitForSeconds(45);

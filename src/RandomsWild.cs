@@ -142,8 +142,7 @@ namespace PEAK_AIO
 
                 //Set Tab Name
                 List<Tab> tabs = uiDocument.rootVisualElement.Q<TabView>().Query<Tab>().ToList();
-                SectionSettings biomes = mapSettings.sectionSettings[i];
-                tabs[i].label = biomes.selectedBiomeType.ToString().ToUpper();
+                tabs[i].label = mapSettings.sectionSettings[i].selectedBiomeType.ToString().ToUpper();
 
             }
         }

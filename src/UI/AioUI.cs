@@ -175,15 +175,15 @@ internal sealed class AioUI
     }
     private static void AddStitch(RectTransform rt, Color color, float height)
     {
-        var dark = AioTheme.Lighter(color, 0.45f);
-        dark.a = 0.85f;
+        var stitchColor = AioTheme.Lighter(color, 0.45f);
+        stitchColor.a = 0.85f;
         // For the default height of 46 this is 6.44; any height below about 36 uses the 5 px
         // floor.
         var inset = Mathf.Max(5f, height * 0.14f);
         for (var k = 0; k < 2; k++)
         {
             // Tiled dash sprite: one line near the top edge, one near the bottom.
-            var s = Img(rt, AioTheme.Dash, dark, "Stitch", Image.Type.Tiled);
+            var s = Img(rt, AioTheme.Dash, stitchColor, "Stitch", Image.Type.Tiled);
             LE(s).ignoreLayout = true;
             var rtS = s.rectTransform;
             rtS.anchorMin = new Vector2(0, k == 0 ? 1 : 0);
